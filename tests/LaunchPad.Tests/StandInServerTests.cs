@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace LaunchPad.Tests
+{
+    /// <summary>
+    /// Starts stubs/maps_server.py on a free port with sample data of its own.
+    /// </summary>
+    public class StandInServer : IDisposable
+    {
+        public readonly Process Process;
+        public readonly string Url;
+        public readonly string Work = Path.Combine(Path.GetTempPath(), "launchpad-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string Data;
+
+        public StandInServer()
+        {
+            Data = Path.Combine(Work, "data");
+            Directory.CreateDirectory(Path.Combine(Data, "Argos", "4.0"));
+            Directory.CreateDirectory(Path.Combine(Data, "Argos", "4.1"));
+            File.WriteAllText(Path.Combine(Data, "Argos", "4.1", "app.ini"), "version=4.1");
+            File.WriteAllText(Path.Combine(Data, "Argos", "versions.json"),
+                "{\"4.0\": {\"ApplicationGuid\": \"g40\", \"Execute\": \"app.ini\", \"Active\": false},"
+                + " \"4.1\": {\"ApplicationGuid\": \"g41\", \"Execute\": \"app.ini\", \"Active\": true}}");
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/maps_server.py"));
+            Process = Process.Start(new ProcessStartInfo("python3",
+                string.Format("\"{0}\" --port {1} --data \"{2}\" --launchpad-version 2.0", script, port, Data))
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            Process.StandardOutput.ReadLine(); // the server says where it serves once it listens
+            Url = "http://127.0.0.1:" + port;
+        }
+
+        public void Dispose()
+        {
+            Process.Kill();
+        }
+    }
+
+    public class StandInServerTests : IClassFixture<StandInServer>
+    {
+        private readonly StandInServer server;
+        private readonly MWClient client;
+
+        public StandInServerTests(StandInServer server)
+        {
+            this.server = server;
+            this.client = new MWClient(server.Url);
+            ApplicationCache.ServerMAPClientPathOverride = Path.Combine(server.Work, "cache");
+        }
+
+        [Fact]
+        public void ServerPropertiesAndListsAreRead()
+        {
+            Assert.Equal("2.0", client.GetServerProperties()["launchpad_version"]);
+            Assert.Equal(new[] { "Argos" }, client.ApplicationList());
+
+            var active = client.ApplicationVersionList("Argos", false);
+            Assert.Equal(new[] { "4.1" }, active.Select(v => v.Version));
+            Assert.Equal("Argos", active[0].Name);
+            Assert.Equal("g41", active[0].ApplicationGuid);
+            Assert.Equal(2, client.ApplicationVersionList("Argos", true).Count);
+        }
+
+        [Fact]
+        public void VersionFilesAreDownloadedAndPassValidation()
+        {
+            var app = client.ApplicationVersionList("Argos", false)[0];
+            app.Files = client.ListFilesForApplicationVersion(app);
+            var done = new ManualResetEvent(false);
+            client.DownloadComplete += (s, e) => done.Set();
+
+            client.DownloadAppResourceFiles(app, ApplicationCache.getMapClientResourceFolder(app.Name, app.Version, app.ApplicationGuid));
+
+            Assert.True(done.WaitOne(10000));
+            Assert.True(app.Validate());
+        }
+
+        [Fact]
+        public void MissingFileRaisesDownloadFailed()
+        {
+            Exception error = null;
+            var failed = new ManualResetEvent(false);
+            client.DownloadFailed += (s, e) => { error = e.GetError(); failed.Set(); };
+
+            client.DownloadAppResourceFiles("Argos", "4.1",
+                new[] { new AppResourceFile { Name = "missing.dll" } }.ToList(), Path.Combine(server.Work, "out"));
+
+            Assert.True(failed.WaitOne(10000));
+            Assert.IsType<WebException>(error);
+        }
+
+        [Fact]
+        public void FileNameLeadingOutsideIsRefusedBeforeAnyRequest()
+        {
+            var folder = Path.Combine(server.Work, "refused");
+            var files = new[] { new AppResourceFile { Name = "app.ini" }, new AppResourceFile { Name = "../../evil.exe" } }.ToList();
+
+            Assert.Throws<ArgumentException>(() => client.DownloadAppResourceFiles("Argos", "4.1", files, folder));
+            Assert.False(Directory.Exists(folder));
+        }
+    }
+}
