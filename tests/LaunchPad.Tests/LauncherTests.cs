@@ -13,7 +13,7 @@ using Xunit;
 
 namespace LaunchPad.Tests
 {
-    public class LauncherTests
+    public class LauncherTests : IDisposable
     {
         // a fresh cache root for each test, used as the server's WinAppDirectory
         private readonly string cacheRoot = Path.Combine(Path.GetTempPath(), "launchpad-tests-" + Guid.NewGuid().ToString("N"));
@@ -21,6 +21,12 @@ namespace LaunchPad.Tests
         public LauncherTests()
         {
             ApplicationCache.ServerMAPClientPathOverride = cacheRoot;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(cacheRoot))
+                Directory.Delete(cacheRoot, true);
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace LaunchPad.Tests
         public void Dispose()
         {
             Process.Kill();
+            Directory.Delete(Work, true);
         }
     }
 
