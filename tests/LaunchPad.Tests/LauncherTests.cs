@@ -134,7 +134,9 @@ namespace LaunchPad.Tests
                 { UseShellExecute = false, RedirectStandardError = true });
             openssl.StandardError.ReadToEnd();
             openssl.WaitForExit();
-            return new X509Certificate(File.ReadAllBytes(file));
+            var certificate = new X509Certificate(File.ReadAllBytes(file));
+            File.Delete(file);
+            return certificate;
         }
     }
 }

@@ -17,15 +17,14 @@ namespace LaunchPad.Tests
         public readonly Process Process;
         public readonly string Url;
         public readonly string Work = Path.Combine(Path.GetTempPath(), "launchpad-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string Data;
 
         public StandInServer()
         {
-            Data = Path.Combine(Work, "data");
-            Directory.CreateDirectory(Path.Combine(Data, "Argos", "4.0"));
-            Directory.CreateDirectory(Path.Combine(Data, "Argos", "4.1"));
-            File.WriteAllText(Path.Combine(Data, "Argos", "4.1", "app.ini"), "version=4.1");
-            File.WriteAllText(Path.Combine(Data, "Argos", "versions.json"),
+            var data = Path.Combine(Work, "data");
+            Directory.CreateDirectory(Path.Combine(data, "Argos", "4.0"));
+            Directory.CreateDirectory(Path.Combine(data, "Argos", "4.1"));
+            File.WriteAllText(Path.Combine(data, "Argos", "4.1", "app.ini"), "version=4.1");
+            File.WriteAllText(Path.Combine(data, "Argos", "versions.json"),
                 "{\"4.0\": {\"ApplicationGuid\": \"g40\", \"Execute\": \"app.ini\", \"Active\": false},"
                 + " \"4.1\": {\"ApplicationGuid\": \"g41\", \"Execute\": \"app.ini\", \"Active\": true}}");
 
@@ -35,7 +34,7 @@ namespace LaunchPad.Tests
             listener.Stop();
             var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/maps_server.py"));
             Process = Process.Start(new ProcessStartInfo("python3",
-                string.Format("\"{0}\" --port {1} --data \"{2}\" --launchpad-version 2.0", script, port, Data))
+                string.Format("\"{0}\" --port {1} --data \"{2}\" --launchpad-version 2.0", script, port, data))
                 { UseShellExecute = false, RedirectStandardOutput = true });
             Process.StandardOutput.ReadLine(); // the server says where it serves once it listens
             Url = "http://127.0.0.1:" + port;
