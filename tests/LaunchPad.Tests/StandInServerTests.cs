@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -80,9 +81,8 @@ namespace LaunchPad.Tests
             var done = new ManualResetEvent(false);
             client.DownloadComplete += (s, e) => done.Set();
 
-            client.DownloadAppResourceFiles(app, ApplicationCache.getMapClientResourceFolder(app.Name, app.Version, app.ApplicationGuid));
-
-            Assert.True(done.WaitOne(10000));
+            Assert.True(RunEventsInOrderUntil(done, () => client.DownloadAppResourceFiles(
+                app, ApplicationCache.getMapClientResourceFolder(app.Name, app.Version, app.ApplicationGuid))));
             Assert.True(app.Validate());
         }
 
@@ -93,10 +93,8 @@ namespace LaunchPad.Tests
             var failed = new ManualResetEvent(false);
             client.DownloadFailed += (s, e) => { error = e.GetError(); failed.Set(); };
 
-            client.DownloadAppResourceFiles("Argos", "4.1",
-                new[] { new AppResourceFile { Name = "missing.dll" } }.ToList(), Path.Combine(server.Work, "out"));
-
-            Assert.True(failed.WaitOne(10000));
+            Assert.True(RunEventsInOrderUntil(failed, () => client.DownloadAppResourceFiles("Argos", "4.1",
+                new[] { new AppResourceFile { Name = "missing.dll" } }.ToList(), Path.Combine(server.Work, "out"))));
             Assert.IsType<WebException>(error);
         }
 
@@ -108,6 +106,38 @@ namespace LaunchPad.Tests
 
             Assert.Throws<ArgumentException>(() => client.DownloadAppResourceFiles("Argos", "4.1", files, folder));
             Assert.False(Directory.Exists(folder));
+        }
+
+        /// <summary>
+        /// Runs the download events one at a time on the test thread, in the order they were
+        /// posted, as the launcher window's message loop does.
+        /// </summary>
+        private static bool RunEventsInOrderUntil(WaitHandle finished, Action start)
+        {
+            var context = new InOrderContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                start();
+                Action next;
+                while (!finished.WaitOne(0) && context.Posted.TryTake(out next, 10000))
+                    next();
+                return finished.WaitOne(0);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
+        }
+
+        private class InOrderContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Posted = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Posted.Add(() => d(state));
+            }
         }
     }
 }
