@@ -51,13 +51,15 @@ namespace LaunchPad
 
         public static string getRegistryClientPath()
         {
-            var subKey = Registry.CurrentUser.OpenSubKey("Software\\Fensania\\MAPS\\Service\\3.0");
-            if (subKey != null)
+            using (var subKey = Registry.CurrentUser.OpenSubKey("Software\\Fensania\\MAPS\\Service\\3.0"))
             {
-                var Dir = subKey.GetValue("WinAppDirectory");
-                if (Dir != null)
+                if (subKey != null)
                 {
-                    return Dir.ToString().Trim();
+                    var Dir = subKey.GetValue("WinAppDirectory");
+                    if (Dir != null)
+                    {
+                        return Dir.ToString().Trim();
+                    }
                 }
             }
 
@@ -108,7 +110,7 @@ namespace LaunchPad
         {
             var path = getMapClientResourcePath(ApplicationName, Version, filename, applicationGuid);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
+            var stream = new FileStream(path, FileMode.Create, FileAccess.Write);
             return stream;
         }
 

@@ -67,6 +67,12 @@ namespace LaunchPad.Tests
 
             File.WriteAllText(path, "123456780");
             Assert.False(app.Validate());
+
+            // a rewrite through the cache replaces a longer old file whole
+            File.WriteAllText(path, "1234567890");
+            using (var stream = ApplicationCache.OpenWritableFileStream("Argos", "4.1", "check.txt", "guid"))
+                stream.Write(Encoding.ASCII.GetBytes("123456789"), 0, 9);
+            Assert.True(app.Validate());
         }
 
         [Fact]
