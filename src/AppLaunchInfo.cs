@@ -2,6 +2,7 @@ namespace LaunchPad
 {
     using System.Collections.Generic;
     using System.Linq;
+    using System.Text.RegularExpressions;
     using Newtonsoft.Json;
     public class AppLaunchInfo
     {
@@ -27,7 +28,7 @@ namespace LaunchPad
         }
 
         [JsonProperty("Port")]
-        public short Port
+        public int Port
         {
             get;
             set;
@@ -105,7 +106,19 @@ namespace LaunchPad
                 data.Add(this.SecurityToken);
             }
 
-            return string.Join(" ", data);
+            return string.Join(" ", data.Select(QuoteArgument));
+        }
+
+        // A value with a space, tab or quote is quoted so it stays one argument; backslashes before
+        // a quote or the closing quote are doubled and inner quotes escaped, as Windows reads them.
+        private static string QuoteArgument(string value)
+        {
+            if (value.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+            {
+                return value;
+            }
+
+            return "\"" + Regex.Replace(Regex.Replace(value, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
         }
     }
 }

@@ -44,6 +44,9 @@ namespace LaunchPad.Tests
             Assert.Equal("http://127.0.0.1:8090", info.HTTPLocation);
             Assert.True(info.ShowAllVersions);
             Assert.Equal("-IpPort 5000 -UserName alice", info.getProcessArguments());
+
+            info = JsonConvert.DeserializeObject<AppLaunchInfo>("{\"ServerName\":\"Demo Server\",\"Port\":50000}");
+            Assert.Equal("-ServerName \"Demo Server\" -IpPort 50000", info.getProcessArguments());
         }
 
         [Theory]
