@@ -207,8 +207,8 @@ namespace LaunchPad
             {
                 // No percentage is reported until every file in the list has reported a size,
                 // because a partial total would make the percentage jump back. A file whose size
-                // the server does not send keeps this at -1, not 0.
-                if (trw.TotalSize == 0) // a file still hasn't received any total
+                // the server does not send reports -1, and is held back the same way.
+                if (trw.TotalSize <= 0) // a file still hasn't received any total
                     return;
 
                 totalDownload += trw.TotalSize;

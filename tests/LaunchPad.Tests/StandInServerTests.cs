@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -84,6 +86,34 @@ namespace LaunchPad.Tests
             Assert.True(RunEventsInOrderUntil(done, () => client.DownloadAppResourceFiles(
                 app, ApplicationCache.getMapClientResourceFolder(app.Name, app.Version, app.ApplicationGuid))));
             Assert.True(app.Validate());
+        }
+
+        [Fact]
+        public void FileOfUnknownLengthGivesNoPercentOutOfRange()
+        {
+            // a server that sends no Content-Length and ends the file by closing the connection
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.AcceptTcpClientAsync().ContinueWith(accepted =>
+            {
+                using (var connection = accepted.Result)
+                using (var reader = new StreamReader(connection.GetStream()))
+                {
+                    while (reader.ReadLine().Length > 0) { }
+                    var reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\nversion=4.1");
+                    connection.GetStream().Write(reply, 0, reply.Length);
+                }
+            });
+            var unknownLength = new MWClient("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            var percents = new List<int>();
+            var done = new ManualResetEvent(false);
+            unknownLength.DownloadProgressChanged += (s, e) => percents.Add(e.GetPercent());
+            unknownLength.DownloadComplete += (s, e) => done.Set();
+
+            Assert.True(RunEventsInOrderUntil(done, () => unknownLength.DownloadAppResourceFiles("Argos", "4.1",
+                new[] { new AppResourceFile { Name = "app.ini" } }.ToList(), Path.Combine(server.Work, "unknown"))));
+            listener.Stop();
+            Assert.All(percents, percent => Assert.InRange(percent, 0, 100));
         }
 
         [Fact]
