@@ -41,7 +41,8 @@ namespace LaunchPad
 
         /// <summary>
         /// Every call is a GET of a query string; the method argument is not used. The JSON reply
-        /// must unwrap into a valid/data envelope, and a reply that deserializes to null throws.
+        /// must unwrap into a valid/data envelope, and a reply that deserializes to null or is not
+        /// flagged valid throws.
         /// </summary>
         protected MAPSWebResponse<TResponseClass> webRequest<TResponseClass>(String apiCall, String method, NameValueCollection arguments)
         {
@@ -76,7 +77,7 @@ namespace LaunchPad
 
             MAPSWebResponse<TResponseClass> response = JsonConvert.DeserializeObject<MAPSWebResponse<TResponseClass>>(downloadedData);
             
-            if (response == null)
+            if (response == null || !response.valid)
                 throw new Exception("The server response was invalid.");
 
             return response;
@@ -271,6 +272,7 @@ namespace LaunchPad
             // remove the resource that's finished from the list of current downloads
             TransportResourceWrapper trw = (TransportResourceWrapper)e.UserState;
             this.currentlyDownloadingFiles.Remove(trw);
+            trw.Client.Dispose();
 
             // if everything has downloaded, throw a complete event; otherwise, the last progress changed event
             // should spur an OnReportProgress with a ~100 complete value

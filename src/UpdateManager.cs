@@ -23,7 +23,7 @@ namespace LaunchPad
         /// <summary>
         /// Script content used to launch the updater, and then the program
         /// </summary>
-        public const string Update_Script_Content = "@echo off & START /WAIT \"\" %1 & START \"\" %2 %3 & rm %1 & rm update.bat";
+        public const string Update_Script_Content = "@echo off & START /WAIT \"\" %1 & START \"\" %2 %3 & del %1 & del update.bat";
         
         /// <summary>
         /// The latest version advertised by the server
@@ -168,6 +168,7 @@ namespace LaunchPad
             finally
             {
                 ServicePointManager.ServerCertificateValidationCallback = certificateValidationCallback;
+                client.Dispose();
             }
 
             return saveLocation;
