@@ -224,7 +224,7 @@ namespace LaunchPad
         }
 
         /// <summary>
-        /// [START] asynchronously downloads the selected application
+        /// Asynchronously downloads the selected application
         /// </summary>
         private void downloadSelectedApplication()
         {

@@ -17,7 +17,6 @@ namespace LaunchPad
         /// <summary>
         /// Main entry point.  Verifies the passed commmand-line arguments contain a valid launch
         /// encoding, parses it, loads the basic interface and attempts to contact the remote server.
-        /// [START]
         /// </summary>
         [STAThread]
         static void Main()
@@ -176,7 +175,7 @@ namespace LaunchPad
 
         /// <summary>
         /// Displays error dialog alerting that there was an issue connecting to the MAPS server.
-        /// Exits application upon completion.  [END]
+        /// Exits application upon completion.
         /// </summary>
         private static void showErrorDialog(Exception e)
         {
