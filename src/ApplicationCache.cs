@@ -38,7 +38,7 @@ namespace LaunchPad
             }
             else if ((ServerMAPClientPathOverride != null) && (ServerMAPClientPathOverride.Length > 0))
             {
-                return Path.Combine(ServerMAPClientPathOverride, "Fensania\\MAPClients\\");
+                return Path.Combine(ServerMAPClientPathOverride, MAPClientPath);
             }
             else
             {
