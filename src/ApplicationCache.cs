@@ -110,8 +110,7 @@ namespace LaunchPad
         {
             var path = getMapClientResourcePath(ApplicationName, Version, filename, applicationGuid);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var stream = new FileStream(path, FileMode.Create, FileAccess.Write);
-            return stream;
+            return new FileStream(path, FileMode.Create, FileAccess.Write);
         }
 
         public static FileStream OpenReadableFileStream(
@@ -119,8 +118,7 @@ namespace LaunchPad
         {
             var path = getMapClientResourcePath(ApplicationName, Version, filename, applicationGuid);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var stream = new FileStream(path, FileMode.Open, FileAccess.Read);
-            return stream;
+            return new FileStream(path, FileMode.Open, FileAccess.Read);
         }
 
         public static bool CheckAppFileResource(

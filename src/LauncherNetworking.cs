@@ -85,8 +85,7 @@ namespace LaunchPad
 
         protected Uri getFullAPI(String apiName)
         {
-            Uri resultUri = new Uri(httpServer + "/mw/" + apiName);
-            return resultUri;
+            return new Uri(httpServer + "/mw/" + apiName);
         }
 
         public List<String> ApplicationList()

@@ -84,10 +84,9 @@ namespace LaunchPad
                     this.Name, this.Version, f.Name, this.ApplicationGuid);
                 var crc = new CRC32();
                 var crcValue = BitConverter.ToUInt32(crc.ComputeHash(stream), 0);
-                var liveCrc = f.CRC32;
                 stream.Close();
 
-                if (crcValue != liveCrc)
+                if (crcValue != f.CRC32)
                 {
                     return false;
                 }

@@ -39,8 +39,7 @@ namespace LaunchPad
                 // Version "1" means the payload is Base64 text holding UTF-8 JSON. Any other
                 // version gives null, not an error.
                 byte[] decodedPayload = Convert.FromBase64String(this.AppLaunchPayload);
-                String builtJSON = Encoding.UTF8.GetString(decodedPayload);
-                return builtJSON;
+                return Encoding.UTF8.GetString(decodedPayload);
             }
 
             return null;

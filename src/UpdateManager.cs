@@ -69,8 +69,7 @@ namespace LaunchPad
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
             FileVersionInfo fileInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
-            Version result = new Version(fileInfo.FileVersion);
-            return result;
+            return new Version(fileInfo.FileVersion);
         }
 
         /// <summary>
