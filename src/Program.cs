@@ -109,7 +109,7 @@ namespace LaunchPad
                 }
             } while (!serverPropertiesLoaded);
             UpdateManager um = UpdateManager.singleton();
-            um.setLatestAvaialbleVersion(latestAppVersion);
+            um.setLatestAvailableVersion(latestAppVersion);
             if (um.IsUpdateAvailable())
             {
                 DialogResult result = MessageBox.Show("An update is available for the Fensania Application Launcher.  Do you want to update now?", "Update Available", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);

@@ -89,7 +89,7 @@ namespace LaunchPad
         /// if it's unknown
         /// </summary>
         /// <param name="version"></param>
-        public void setLatestAvaialbleVersion(String version)
+        public void setLatestAvailableVersion(String version)
         {
             if (version != null)
             {

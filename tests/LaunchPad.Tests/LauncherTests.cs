@@ -99,11 +99,11 @@ namespace LaunchPad.Tests
             var um = UpdateManager.singleton();
             Assert.Equal(new Version(1, 0, 0, 0), um.GetCurrentVersion());
 
-            um.setLatestAvaialbleVersion("1.0.1");
+            um.setLatestAvailableVersion("1.0.1");
             Assert.True(um.IsUpdateAvailable());
-            um.setLatestAvaialbleVersion("0.9");
+            um.setLatestAvailableVersion("0.9");
             Assert.False(um.IsUpdateAvailable());
-            um.setLatestAvaialbleVersion(" ");
+            um.setLatestAvailableVersion(" ");
             Assert.False(um.IsUpdateAvailable());
         }
 
